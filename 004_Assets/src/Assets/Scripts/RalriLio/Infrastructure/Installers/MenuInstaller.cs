@@ -1,0 +1,12 @@
+using RalriLio.Common.Installers;
+using VContainer;
+
+namespace RalriLio.Installers
+{
+    internal class MenuInstaller : IContainerInstaller
+    {
+        public void InstallBindings(IContainerBuilder container)
+        {
+        }
+    }
+}

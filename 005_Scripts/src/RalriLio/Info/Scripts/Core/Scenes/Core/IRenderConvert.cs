@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+namespace RalriLio.Scenes.Core
+{
+    public interface IRenderConverter : IDisposable
+    {
+        void RequestRender();
+        Renderer Renderer { get; }
+    }
+}
