@@ -1,0 +1,51 @@
+// Stand-in for UnityEngine.Ray and UnityEngine.Plane (Unity engine): a ray and the plane it can be cast on.
+using System;
+
+namespace UnityEngine
+{
+    public struct Ray
+    {
+        private Vector3 _origin;
+        private Vector3 _direction;
+
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            _origin = origin;
+            _direction = direction.normalized;
+        }
+
+        public Vector3 origin => _origin;
+        public Vector3 direction => _direction;
+
+        public Vector3 GetPoint(float distance) => _origin + _direction * distance;
+
+        public override string ToString() => $"Origin: {_origin}, Dir: {_direction}";
+    }
+
+    public struct Plane
+    {
+        private Vector3 _normal;
+        private float _distance;
+
+        public Plane(Vector3 inNormal, Vector3 inPoint)
+        {
+            _normal = inNormal.normalized;
+            _distance = -Vector3.Dot(_normal, inPoint);
+        }
+
+        // Unity: enter is set even when false (negative for a plane behind the ray, 0 when parallel).
+        public bool Raycast(Ray ray, out float enter)
+        {
+            float vdot = Vector3.Dot(ray.direction, _normal);
+            float ndot = -Vector3.Dot(ray.origin, _normal) - _distance;
+            if (Mathf.Approximately(vdot, 0f))
+            {
+                enter = 0f;
+                return false;
+            }
+
+            enter = ndot / vdot;
+            return enter > 0f;
+        }
+    }
+}
