@@ -29,7 +29,7 @@ namespace RalriLio.Battlefield.Placement
             var backingColor = new Color(0.04f, 0.1f, 0.14f, 0.92f);
             AddDiamond(vertexHelper, center, size * 0.43f, backingColor);
 
-            if (_kind == OpticalElementKind.Reflector)
+            if (_kind == OpticalElementKind.Mirror)
             {
                 var direction = new Vector2(0.72f, 0.69f);
                 var normal = new Vector2(-direction.y, direction.x);

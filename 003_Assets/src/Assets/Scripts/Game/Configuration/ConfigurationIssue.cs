@@ -1,5 +1,27 @@
 namespace RalriLio.Game.Configuration
 {
+    public sealed class ConfigurationIssue
+    {
+        public ConfigurationIssue(
+            ConfigurationIssueSeverity severity,
+            ConfigurationIssueCode code,
+            string path,
+            string message)
+        {
+            Severity = severity;
+            Code = code;
+            Path = path ?? string.Empty;
+            Message = message ?? string.Empty;
+        }
+
+        public ConfigurationIssueSeverity Severity { get; }
+        public ConfigurationIssueCode Code { get; }
+        public string Path { get; }
+        public string Message { get; }
+
+        public override string ToString() => $"{Severity} {Code} at {Path}: {Message}";
+    }
+
     public enum ConfigurationIssueSeverity
     {
         Warning = 0,

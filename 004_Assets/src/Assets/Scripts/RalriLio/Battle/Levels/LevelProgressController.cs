@@ -71,7 +71,7 @@ namespace RalriLio.Battle.Levels
 
         public void Evaluate()
         {
-            if (!_hasBegun || _session.Level.Status != LevelRunStatus.Active)
+            if (!_hasBegun || _session.Level.Status != LevelRunStatus.InProgress)
             {
                 return;
             }
@@ -79,9 +79,9 @@ namespace RalriLio.Battle.Levels
             var victory = _session.LevelDefinition.Rules.Victory;
             bool hasVictory = victory.Condition switch
             {
-                VictoryConditionType.DefeatAllEnemies =>
+                VictoryConditionType.SurviveAllWaves =>
                     AreAllWavesResolved() && _activeEnemies.Count == 0,
-                VictoryConditionType.DefeatTargetEnemyCount =>
+                VictoryConditionType.DestroyEnemyCount =>
                     _session.Level.DestroyedEnemyCount >= victory.RequiredEnemyCount,
                 _ => false,
             };
@@ -93,7 +93,7 @@ namespace RalriLio.Battle.Levels
 
             _session.Level.Complete(CurrentTurn);
             ProgressChanged?.Invoke();
-            LevelFinished?.Invoke(LevelRunStatus.Victory);
+            LevelFinished?.Invoke(LevelRunStatus.Completed);
             _battleTurns.StopBattle();
         }
 
@@ -173,7 +173,7 @@ namespace RalriLio.Battle.Levels
 
             _session.Level.Fail(CurrentTurn);
             ProgressChanged?.Invoke();
-            LevelFinished?.Invoke(LevelRunStatus.Defeat);
+            LevelFinished?.Invoke(LevelRunStatus.Failed);
             _battleTurns.StopBattle();
         }
 

@@ -82,9 +82,9 @@ namespace RalriLio.Battle
                 return _enemyPhaseSettings ?? new EnemyPhaseSettings();
             }
 
-            var spawnTiming = rules.SpawnTiming == LevelEnemySpawnTiming.OnTurnStart
-                ? EnemySpawnTiming.OnTurnStart
-                : EnemySpawnTiming.OnEnemyPhaseStart;
+            var spawnTiming = rules.SpawnTiming == LevelEnemySpawnTiming.BeforeActions
+                ? EnemySpawnTiming.BeforeActions
+                : EnemySpawnTiming.AfterActions;
 
             return new EnemyPhaseSettings(
                 session.Player.MaxHealth,

@@ -78,7 +78,7 @@ namespace RalriLio.Battle
             int turnNumber,
             int defeatedEnemies)
         {
-            string label = status == Game.Configuration.Runtime.LevelRunStatus.Victory
+            string label = status == Game.Configuration.Runtime.LevelRunStatus.Completed
                 ? "VICTORY"
                 : "DEFEAT";
             _turnLabel.text = $"{label} · T{turnNumber} · K{defeatedEnemies}";

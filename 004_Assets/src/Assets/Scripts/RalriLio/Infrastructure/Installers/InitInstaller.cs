@@ -1,4 +1,5 @@
 using RalriLio.Common.Installers;
+using RalriLio.Common.UI;
 using VContainer;
 using VContainer.Unity;
 
@@ -8,6 +9,7 @@ namespace RalriLio.Installers
     {
         public void InstallBindings(IContainerBuilder container)
         {
+            container.Register<ISceneLayerManager, SceneLayerManager>(Lifetime.Singleton);
         }
     }
 }

@@ -1,0 +1,7 @@
+namespace RalriLio.Common.SceneLoader
+{
+    public interface ISceneLoader
+    {
+        void LoadScene(string sceneName);
+    }
+}
