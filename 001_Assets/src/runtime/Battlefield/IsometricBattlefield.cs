@@ -24,6 +24,7 @@ namespace RalriLio.Battlefield
         [SerializeField] private Color _centerMarkerColor = new Color(1f, 0.8f, 0.3f, 1f);
 
         private Texture2D _texture;
+        private Sprite _sprite;
 
         public IsometricGridLayout Layout { get; private set; }
 
@@ -36,12 +37,8 @@ namespace RalriLio.Battlefield
         public void Configure(int columns, int rows, Vector2 cellSize)
         {
             Layout = new IsometricGridLayout(columns, rows, cellSize);
-            if (_texture != null)
-            {
-                Destroy(_texture);
-            }
-
-            GetComponent<SpriteRenderer>().sprite = IsometricBattlefieldSpriteFactory.Create(
+            ReleaseSprite();
+            _sprite = IsometricBattlefieldSpriteFactory.Create(
                 Layout,
                 _showGrid,
                 _gridLineThickness,
@@ -56,6 +53,7 @@ namespace RalriLio.Battlefield
                 _borderColor,
                 _centerMarkerColor,
                 out _texture);
+            GetComponent<SpriteRenderer>().sprite = _sprite;
         }
 
         public Vector3 CellToWorld(Vector2Int cell)
@@ -66,6 +64,21 @@ namespace RalriLio.Battlefield
         public bool TryWorldToCell(Vector3 worldPosition, out Vector2Int cell)
         {
             return Layout.TryLocalToCell(PlacementRoot.InverseTransformPoint(worldPosition), out cell);
+        }
+
+        private void OnDestroy()
+        {
+            ReleaseSprite();
+        }
+
+        // The factory's texture and sprite are HideAndDontSave: they are destroyed by hand.
+        private void ReleaseSprite()
+        {
+            if (_texture != null)
+            {
+                Destroy(_sprite);
+                Destroy(_texture);
+            }
         }
     }
 }
