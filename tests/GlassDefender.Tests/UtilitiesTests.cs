@@ -2,8 +2,8 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using Client.Scripts.Util.UI;
+using GlassDefender.Example;
 using MoreMountains.Feedbacks;
 using RalriLio.Common.UI;
 using RalriLio.Installers;
@@ -45,7 +45,7 @@ namespace GlassDefender.Tests
             var (grid, layout) = Grid(7, columns: 3);
             layout.Configure(3, new Vector3(1f, 1f, 0f), new Vector3(0.5f, 0.5f, 0f));
             var scroll = grid.AddComponent<GridScroll3D>();
-            SetField(scroll, "viewportSize", new Vector2(6f, 2f));
+            CoreScene.Set(scroll, "viewportSize", new Vector2(6f, 2f));
             UnityHost.RunFrames(2);
 
             UnityHost.PointerMove(new Vector2(10f, 10f));
@@ -119,8 +119,8 @@ namespace GlassDefender.Tests
             var button = buttonObject.GetComponent<Button>();
             var enter = buttonObject.AddComponent<MMF_Player>();
             var click = new GameObject("Click").AddComponent<MMF_Player>();
-            SetField(feel, "_hoverEnterFeedback", enter);
-            SetField(feel, "_clickFeedback", click);
+            CoreScene.Set(feel, "_hoverEnterFeedback", enter);
+            CoreScene.Set(feel, "_clickFeedback", click);
             var pointer = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
 
             feel.OnPointerEnter(pointer);
@@ -167,10 +167,10 @@ namespace GlassDefender.Tests
         {
             UnityHost.Reset();
             var (grid, layout) = Grid(5, columns: 3);
-            SetField(layout, "startCorner", corner);
-            SetField(layout, "startAxis", axis);
-            SetField(layout, "centerGrid", centerGrid);
-            SetField(layout, "centerIncompleteLines", centerIncompleteLines);
+            CoreScene.Set(layout, "startCorner", corner);
+            CoreScene.Set(layout, "startAxis", axis);
+            CoreScene.Set(layout, "centerGrid", centerGrid);
+            CoreScene.Set(layout, "centerIncompleteLines", centerIncompleteLines);
 
             layout.Configure(3, Vector3.one, Vector3.zero);
 
@@ -181,7 +181,7 @@ namespace GlassDefender.Tests
         {
             var grid = new GameObject("Grid");
             var layout = grid.AddComponent<GridLayout3D>();
-            SetField(layout, "columns", columns);
+            CoreScene.Set(layout, "columns", columns);
             for (int i = 0; i < children; i++)
             {
                 new GameObject("Cell" + i).transform.SetParent(grid.transform, false);
@@ -207,21 +207,6 @@ namespace GlassDefender.Tests
 
         private static Sprite BlankSprite() =>
             Sprite.Create(new Texture2D(32, 32), new Rect(0f, 0f, 32f, 32f), new Vector2(0.5f, 0.5f), 32f);
-
-        private static void SetField(object target, string name, object value)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return;
-                }
-            }
-
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
 
         // A caller's layer that takes `count` sorting orders and remembers the first.
         private sealed class CountLayer : SceneLayer
