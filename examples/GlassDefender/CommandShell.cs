@@ -317,6 +317,7 @@ namespace GlassDefender.Example
 
         private static string Point(Vector3 p) => $"({p.x:0.00}, {p.y:0.00})";
 
-        private static string Angle(float degrees) => Mathf.Repeat(degrees, 360f).ToString("0.#");
+        // Rounded before wrapping, so 359.99 reads 0, not 360.
+        private static string Angle(float degrees) => Mathf.Repeat(MathF.Round(degrees, 1), 360f).ToString("0.#");
     }
 }
