@@ -1,6 +1,8 @@
-// Stand-in for Unity's player loop (host side): runs frames, loads registered scenes, makes prefab assets and resets between tests.
+// Stand-in for Unity's player (host side), the one file of host calls: runs frames, loads registered scenes, makes prefab
+// assets, resets between tests, feeds input and sets the screen size.
 using System;
 using System.Collections.Generic;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -179,5 +181,44 @@ namespace UnityEngine
         }
 
         internal static void QueueDestroy(Object obj) => s_pendingDestroy.Add(obj);
+
+
+        // Host-side input: plays the player's hands, read through Pointer.current, Keyboard.current and the legacy Input.
+        // True: the pointer is a finger, which the legacy Input reports as touch 0 while it is down.
+        public static bool PointerIsTouch
+        {
+            get => Pointer.IsTouch;
+            set => Pointer.IsTouch = value;
+        }
+
+        // Moves the pointer in screen pixels; the moves of one frame add up to its delta.
+        public static void PointerMove(Vector2 position)
+        {
+            var pointer = Pointer.current;
+            pointer.delta.Set(pointer.delta.ReadValue() + position - pointer.position.ReadValue());
+            pointer.position.Set(position);
+        }
+
+        public static void PointerDown() => Pointer.current.press.Set(true);
+
+        public static void PointerUp() => Pointer.current.press.Set(false);
+
+        public static void KeyDown(Key key) => Keyboard.current.Control(key).Set(true);
+
+        public static void KeyUp(Key key) => Keyboard.current.Control(key).Set(false);
+
+        // Mouse wheel for the legacy Input.mouseScrollDelta (notches; positive y scrolls up).
+        public static void MouseScroll(Vector2 delta) => Input.AddScroll(delta);
+
+        public static void PerformInputAction(InputAction action, Vector2 value) => action.Perform(value);
+
+        // Host-side screen and cameras: the screen size, how often a camera rendered.
+        public static void SetScreenSize(int width, int height)
+        {
+            Screen._width = Mathf.Max(1, width);
+            Screen._height = Mathf.Max(1, height);
+        }
+
+        public static int GetRenderCount(Camera camera) => camera._renderCount;
     }
 }
