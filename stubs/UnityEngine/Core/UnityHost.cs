@@ -182,7 +182,6 @@ namespace UnityEngine
 
         internal static void QueueDestroy(Object obj) => s_pendingDestroy.Add(obj);
 
-
         // Host-side input: plays the player's hands, read through Pointer.current, Keyboard.current and the legacy Input.
         // True: the pointer is a finger, which the legacy Input reports as touch 0 while it is down.
         public static bool PointerIsTouch

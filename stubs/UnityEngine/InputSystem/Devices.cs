@@ -1,4 +1,4 @@
-// Stand-ins for the Input System's Pointer and Keyboard devices and their controls (Unity Input System package): state fed by the host (UnityHost.Input.cs); this-frame flags and delta clear when the frame ends, everything on UnityHost.Reset.
+// Stand-ins for the Input System's Pointer and Keyboard devices and their controls (Unity Input System package): state fed by the host (UnityHost); this-frame flags and delta clear when the frame ends, everything on UnityHost.Reset.
 using System;
 using UnityEngine.InputSystem.Controls;
 
