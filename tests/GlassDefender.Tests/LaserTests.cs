@@ -1,4 +1,4 @@
-// Issue 6, the laser: the committed shot, mirrors, prisms, pierce and limits, the preview contact, the fired sprite, Gun's debug keys.
+// The laser: the committed shot, mirrors, prisms, pierce and limits, the preview contact, the fired sprite, Gun's debug keys.
 using System.Collections.Generic;
 using System.Linq;
 using Client.Gameplay.Combat;
