@@ -1,4 +1,4 @@
-// Stand-in for Feel's MoreMountains.Feedbacks.MMF_Player (Feel package): plays and stops, keeping whether, how often and where it last played.
+// Stand-in for Feel's MoreMountains.Feedbacks.MMF_Player (Feel package): plays and stops, keeping whether and how often it played.
 using UnityEngine;
 
 namespace MoreMountains.Feedbacks
@@ -7,16 +7,14 @@ namespace MoreMountains.Feedbacks
     {
         public bool IsPlaying { get; private set; }
         public int PlayCount { get; private set; }
-        public Vector3 LastPlayPosition { get; private set; }
 
-        public void PlayFeedbacks() => PlayFeedbacks(transform.position);
-
-        public void PlayFeedbacks(Vector3 position)
+        public void PlayFeedbacks()
         {
             IsPlaying = true;
             PlayCount++;
-            LastPlayPosition = position;
         }
+
+        public void PlayFeedbacks(Vector3 position) => PlayFeedbacks();
 
         public void StopFeedbacks() => IsPlaying = false;
     }

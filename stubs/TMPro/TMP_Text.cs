@@ -1,4 +1,4 @@
-// Stand-ins for TextMesh Pro's TMP_Text and TextMeshPro (TMPro package): plain text graphics that count forced mesh updates.
+// Stand-in for TextMesh Pro's TMP_Text (TMPro package): a plain text graphic that counts forced mesh updates.
 using UnityEngine.UI;
 
 namespace TMPro
@@ -15,9 +15,5 @@ namespace TMPro
                 MeshUpdateCount++;
             }
         }
-    }
-
-    public class TextMeshPro : TMP_Text
-    {
     }
 }

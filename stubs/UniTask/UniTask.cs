@@ -29,7 +29,6 @@ namespace Cysharp.Threading.Tasks
         public static UniTask Delay(
             TimeSpan delayTimeSpan,
             bool ignoreTimeScale = false,
-            PlayerLoopTiming delayTiming = PlayerLoopTiming.Update,
             CancellationToken cancellationToken = default)
         {
             return PlayerLoop.Schedule(delayTimeSpan.TotalSeconds, ignoreTimeScale, cancellationToken);

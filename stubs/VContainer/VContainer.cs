@@ -21,19 +21,14 @@ namespace VContainer
 
     public class VContainerException : Exception
     {
-        public VContainerException(Type invalidType, string message) : base(message)
+        public VContainerException(string message) : base(message)
         {
-            InvalidType = invalidType;
         }
-
-        public Type InvalidType { get; }
     }
 
     public interface IObjectResolver
     {
         T Resolve<T>();
-
-        object Resolve(Type type);
     }
 
     public interface IContainerBuilder
@@ -124,7 +119,7 @@ namespace VContainer
                         .FirstOrDefault(component => component.gameObject.scene == origin.scene);
                     return found != null
                         ? found
-                        : throw new VContainerException(typeof(T), $"Component {typeof(T)} is not in the scene {origin.scene.name}");
+                        : throw new VContainerException($"Component {typeof(T)} is not in the scene {origin.scene.name}");
                 }
             };
             return Add(registration);
@@ -199,7 +194,7 @@ namespace VContainer
         {
             return _services.TryGetValue(type, out RegistrationBuilder registration)
                 ? Resolve(registration)
-                : throw new VContainerException(type, $"No such registration of type: {type}");
+                : throw new VContainerException($"No such registration of type: {type}");
         }
 
         public object Resolve(RegistrationBuilder registration)
@@ -216,8 +211,7 @@ namespace VContainer
 
             if (!_resolving.Add(registration))
             {
-                throw new VContainerException(registration.ImplementationType,
-                    $"Circular dependency detected! type: {registration.ImplementationType}");
+                throw new VContainerException($"Circular dependency detected! type: {registration.ImplementationType}");
             }
 
             object instance;
@@ -276,7 +270,7 @@ namespace VContainer
             ConstructorInfo[] constructors = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             ConstructorInfo constructor = constructors.FirstOrDefault(c => c.IsDefined(typeof(InjectAttribute)))
                 ?? constructors.Where(c => c.IsPublic).OrderByDescending(c => c.GetParameters().Length).FirstOrDefault()
-                ?? throw new VContainerException(type, $"Type does not have an injectable constructor: {type}");
+                ?? throw new VContainerException($"Type does not have an injectable constructor: {type}");
             object[] arguments = constructor.GetParameters().Select(p => Resolve(p.ParameterType)).ToArray();
             return constructor.Invoke(BindingFlags.DoNotWrapExceptions, null, arguments, null);
         }

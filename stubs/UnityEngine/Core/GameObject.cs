@@ -24,14 +24,6 @@ namespace UnityEngine
             UnityHost.s_objects.Add(this);
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components)
-            {
-                AddComponent(type);
-            }
-        }
-
         public Transform transform => _transform;
 
         public bool activeSelf => _activeSelf;
@@ -98,12 +90,10 @@ namespace UnityEngine
 
             foreach (RequireComponent require in componentType.GetCustomAttributes<RequireComponent>(true))
             {
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                Type required = require.m_Type0;
+                if (required != null && !required.IsAbstract && GetComponent(required) == null)
                 {
-                    if (required != null && !required.IsAbstract && GetComponent(required) == null)
-                    {
-                        AddComponent(required);
-                    }
+                    AddComponent(required);
                 }
             }
 
@@ -163,11 +153,11 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public T GetComponentInParent<T>(bool includeInactive = false)
+        public T GetComponentInParent<T>()
         {
             for (Transform t = _transform; t != null; t = t._parent)
             {
-                if ((includeInactive || t._gameObject.activeInHierarchy) && t._gameObject.GetComponent<T>() is T found)
+                if (t._gameObject.activeInHierarchy && t._gameObject.GetComponent<T>() is T found)
                 {
                     return found;
                 }

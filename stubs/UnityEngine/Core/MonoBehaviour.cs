@@ -46,7 +46,6 @@ namespace UnityEngine
         private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         private int _resumeFrame;
         private double _resumeTime = double.NegativeInfinity;
-        private bool _resumeRealtime;
         internal bool _done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -61,8 +60,7 @@ namespace UnityEngine
             _stack.Clear();
         }
 
-        internal bool Ready => !_done && Time.frameCount >= _resumeFrame
-            && (_resumeRealtime ? Time.s_unscaledTime : Time.s_time) >= _resumeTime;
+        internal bool Ready => !_done && Time.frameCount >= _resumeFrame && Time.s_unscaledTime >= _resumeTime;
 
         // Advances until the routine waits or ends; a nested IEnumerator runs to its end before its parent resumes.
         internal void Step()
@@ -100,12 +98,7 @@ namespace UnityEngine
                         _stack.Push(nested);
                         continue;
                     case WaitForSecondsRealtime wait:
-                        _resumeRealtime = true;
                         _resumeTime = Time.s_unscaledTime + wait.waitTime;
-                        break;
-                    case WaitForSeconds wait:
-                        _resumeRealtime = false;
-                        _resumeTime = Time.s_time + wait._seconds;
                         break;
                 }
 
@@ -114,16 +107,6 @@ namespace UnityEngine
             }
 
             _done = true;
-        }
-    }
-
-    public sealed class WaitForSeconds
-    {
-        internal readonly float _seconds;
-
-        public WaitForSeconds(float seconds)
-        {
-            _seconds = seconds;
         }
     }
 

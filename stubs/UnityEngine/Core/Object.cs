@@ -8,13 +8,6 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags
     {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
         DontSave = 52,
         HideAndDontSave = 61
     }
@@ -72,8 +65,6 @@ namespace UnityEngine
 
         public static bool operator !=(Object x, Object y) => !Compare(x, y);
 
-        public static implicit operator bool(Object exists) => !Compare(exists, null);
-
         private static bool Compare(Object x, Object y)
         {
             bool xNull = (object)x == null;
@@ -94,19 +85,6 @@ namespace UnityEngine
             }
 
             return ReferenceEquals(x, y);
-        }
-
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            var clone = UnityHost.Clone(original, out Transform t);
-            if (t != null)
-            {
-                Transform source = ((original as GameObject)?.transform ?? (original as Component).transform);
-                t.SetPositionAndRotation(source.position, source.rotation);
-            }
-
-            UnityHost.FinishClone(t);
-            return clone;
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object

@@ -3,14 +3,11 @@ namespace UnityEngine
 {
     public static class Time
     {
-        internal static double s_time;
         internal static double s_unscaledTime;
 
         public static float deltaTime { get; internal set; }
 
         public static float unscaledDeltaTime { get; internal set; }
-
-        public static float time => (float)s_time;
 
         public static float unscaledTime => (float)s_unscaledTime;
 
@@ -24,7 +21,6 @@ namespace UnityEngine
             unscaledDeltaTime = unscaledDelta;
             deltaTime = unscaledDelta * timeScale;
             s_unscaledTime += unscaledDelta;
-            s_time += deltaTime;
         }
 
         internal static void Reset()
@@ -32,7 +28,6 @@ namespace UnityEngine
             frameCount = 0;
             deltaTime = 0f;
             unscaledDeltaTime = 0f;
-            s_time = 0d;
             s_unscaledTime = 0d;
             timeScale = 1f;
         }

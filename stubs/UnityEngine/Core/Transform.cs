@@ -6,8 +6,7 @@ namespace UnityEngine
 {
     public enum Space
     {
-        World,
-        Self
+        Self = 1
     }
 
     public class Transform : Component, IEnumerable
@@ -30,13 +29,11 @@ namespace UnityEngine
 
         public Quaternion localRotation
         {
-            get => _localRotation;
             set => _localRotation = Normalize(value);
         }
 
         public Vector3 localScale
         {
-            get => _localScale;
             set => _localScale = value;
         }
 
@@ -52,11 +49,7 @@ namespace UnityEngine
             set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
         public Vector3 localEulerAngles
         {
@@ -69,8 +62,6 @@ namespace UnityEngine
         public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 up => rotation * Vector3.up;
-
-        public Vector3 right => rotation * Vector3.right;
 
         public Transform parent => _parent;
 
@@ -137,17 +128,10 @@ namespace UnityEngine
             this.position = position;
         }
 
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self)
+        // Space.Self is the only space the game names.
+        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
         {
-            Quaternion delta = Quaternion.Euler(xAngle, yAngle, zAngle);
-            if (relativeTo == Space.Self)
-            {
-                localRotation = _localRotation * delta;
-            }
-            else
-            {
-                rotation = delta * rotation;
-            }
+            localRotation = _localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
         }
 
         public Vector3 TransformPoint(Vector3 position)

@@ -78,16 +78,17 @@ namespace UnityEngine
             }
         }
 
-        public static void RunFrames(int count, float deltaTime = 1f / 60f)
+        public static void RunFrames(int count)
         {
             for (int i = 0; i < count; i++)
             {
-                RunFrame(deltaTime);
+                RunFrame();
             }
         }
 
-        public static void RunSeconds(float seconds, float deltaTime = 1f / 60f)
+        public static void RunSeconds(float seconds)
         {
+            const float deltaTime = 1f / 60f;
             for (double elapsed = 0d; elapsed + 1e-6 < seconds; elapsed += deltaTime)
             {
                 RunFrame(deltaTime);
@@ -110,11 +111,11 @@ namespace UnityEngine
 
             if (InFrame)
             {
-                SceneManager.LoadScene(name);
+                SceneManager.LoadScene(name, LoadSceneMode.Single);
             }
             else
             {
-                SceneManager.LoadNow(name, LoadSceneMode.Single);
+                SceneManager.LoadNow(name);
             }
         }
 
@@ -183,13 +184,6 @@ namespace UnityEngine
         internal static void QueueDestroy(Object obj) => s_pendingDestroy.Add(obj);
 
         // Host-side input: plays the player's hands, read through Pointer.current, Keyboard.current and the legacy Input.
-        // True: the pointer is a finger, which the legacy Input reports as touch 0 while it is down.
-        public static bool PointerIsTouch
-        {
-            get => Pointer.IsTouch;
-            set => Pointer.IsTouch = value;
-        }
-
         // Moves the pointer in screen pixels; the moves of one frame add up to its delta.
         public static void PointerMove(Vector2 position)
         {
@@ -208,8 +202,6 @@ namespace UnityEngine
 
         // Mouse wheel for the legacy Input.mouseScrollDelta (notches; positive y scrolls up).
         public static void MouseScroll(Vector2 delta) => Input.AddScroll(delta);
-
-        public static void PerformInputAction(InputAction action, Vector2 value) => action.Perform(value);
 
         // Host-side screen and cameras: the screen size, how often a camera rendered.
         public static void SetScreenSize(int width, int height)

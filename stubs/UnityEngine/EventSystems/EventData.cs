@@ -41,9 +41,7 @@ namespace UnityEngine.EventSystems
     {
         public enum InputButton
         {
-            Left,
-            Right,
-            Middle
+            Left
         }
 
         public PointerEventData(EventSystem eventSystem)
@@ -69,10 +67,6 @@ namespace UnityEngine.EventSystems
     {
         public GameObject gameObject;
         public BaseRaycaster module;
-        public float distance;
-        public int depth;
-        public int index;
-        public Vector2 screenPosition;
     }
 
     public abstract class BaseRaycaster : MonoBehaviour

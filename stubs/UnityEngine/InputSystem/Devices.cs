@@ -6,8 +6,7 @@ namespace UnityEngine.InputSystem
 {
     public enum Key
     {
-        None,
-        Space,
+        Space = 1,
         T
     }
 
@@ -30,7 +29,7 @@ namespace UnityEngine.InputSystem
             };
         }
 
-        // Host-side: the pointer is a finger (UnityHost.PointerIsTouch).
+        // The pointer is a finger: no host call sets this now (no example or test plays touch).
         internal static bool IsTouch;
 
         public static Pointer current { get; } = new Pointer();

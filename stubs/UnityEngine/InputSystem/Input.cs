@@ -38,13 +38,13 @@ namespace UnityEngine
         public static Vector3 mousePosition => Pointer.current.position.ReadValue();
         public static Vector2 mouseScrollDelta => s_scroll;
 
-        // The pointer is touch 0 while a finger (UnityHost.PointerIsTouch) is down, and in the frame it lifts.
+        // The pointer is touch 0 while a finger (Pointer.IsTouch) is down, and in the frame it lifts.
         public static int touchCount
         {
             get
             {
                 var press = Pointer.current.press;
-                return UnityHost.PointerIsTouch && (press.isPressed || press.wasReleasedThisFrame) ? 1 : 0;
+                return Pointer.IsTouch && (press.isPressed || press.wasReleasedThisFrame) ? 1 : 0;
             }
         }
 

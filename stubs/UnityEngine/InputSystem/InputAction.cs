@@ -1,4 +1,4 @@
-// Stand-ins for the Input System's InputAction and InputActionReference (Unity Input System package): plain; nothing binds the action, the host may perform it (UnityHost.PerformInputAction).
+// Stand-ins for the Input System's InputAction and InputActionReference (Unity Input System package): plain; nothing binds or performs the action.
 using System;
 
 namespace UnityEngine.InputSystem
@@ -8,11 +8,6 @@ namespace UnityEngine.InputSystem
         public struct CallbackContext
         {
             private readonly object _value;
-
-            internal CallbackContext(object value)
-            {
-                _value = value;
-            }
 
             public TValue ReadValue<TValue>() where TValue : struct => (TValue)_value;
         }
@@ -24,15 +19,6 @@ namespace UnityEngine.InputSystem
         public void Enable() => enabled = true;
 
         public void Disable() => enabled = false;
-
-        // A disabled action does not fire.
-        internal void Perform(object value)
-        {
-            if (enabled)
-            {
-                performed?.Invoke(new CallbackContext(value));
-            }
-        }
     }
 
     public class InputActionReference : ScriptableObject

@@ -10,14 +10,10 @@ namespace UnityEngine
         {
             this.time = time;
             this.value = value;
-            inTangent = 0f;
-            outTangent = 0f;
         }
 
         public float time { get; set; }
         public float value { get; set; }
-        public float inTangent { get; set; }
-        public float outTangent { get; set; }
     }
 
     [Serializable]
@@ -36,7 +32,7 @@ namespace UnityEngine
                 ? new AnimationCurve(new Keyframe(timeStart, valueStart))
                 : new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
 
-        // Clamped outside the keys; cubic Hermite between neighbouring keys.
+        // Clamped outside the keys; cubic Hermite between neighbouring keys (tangents are 0: nothing sets them).
         public float Evaluate(float time)
         {
             if (_keys.Length == 0)
@@ -65,10 +61,7 @@ namespace UnityEngine
             float dt = k1.time - k0.time;
             float t = (time - k0.time) / dt;
             float t2 = t * t, t3 = t2 * t;
-            return (2f * t3 - 3f * t2 + 1f) * k0.value
-                + (t3 - 2f * t2 + t) * dt * k0.outTangent
-                + (-2f * t3 + 3f * t2) * k1.value
-                + (t3 - t2) * dt * k1.inTangent;
+            return (2f * t3 - 3f * t2 + 1f) * k0.value + (-2f * t3 + 3f * t2) * k1.value;
         }
     }
 }

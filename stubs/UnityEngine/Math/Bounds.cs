@@ -46,7 +46,5 @@ namespace UnityEngine
             Encapsulate(bounds.center - bounds.extents);
             Encapsulate(bounds.center + bounds.extents);
         }
-
-        public override string ToString() => $"Center: {_center}, Extents: {_extents}";
     }
 }

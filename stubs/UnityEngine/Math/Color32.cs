@@ -26,7 +26,5 @@ namespace UnityEngine
             new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
 
         private static byte ToByte(float value) => (byte)Mathf.Round(Mathf.Clamp01(value) * 255f);
-
-        public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
     }
 }

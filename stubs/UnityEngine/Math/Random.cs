@@ -10,19 +10,6 @@ namespace UnityEngine
 
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
 
-        public static int Range(int minInclusive, int maxExclusive)
-        {
-            if (minInclusive == maxExclusive)
-            {
-                return minInclusive;
-            }
-
-            // Unity: with min > max the range is (max, min].
-            return minInclusive < maxExclusive
-                ? Source.Next(minInclusive, maxExclusive)
-                : maxExclusive + 1 + Source.Next(0, minInclusive - maxExclusive);
-        }
-
         public static Vector2 insideUnitCircle
         {
             get

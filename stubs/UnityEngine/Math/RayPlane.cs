@@ -1,6 +1,4 @@
 // Stand-in for UnityEngine.Ray and UnityEngine.Plane (Unity engine): a ray and the plane it can be cast on.
-using System;
-
 namespace UnityEngine
 {
     public struct Ray
@@ -18,8 +16,6 @@ namespace UnityEngine
         public Vector3 direction => _direction;
 
         public Vector3 GetPoint(float distance) => _origin + _direction * distance;
-
-        public override string ToString() => $"Origin: {_origin}, Dir: {_direction}";
     }
 
     public struct Plane

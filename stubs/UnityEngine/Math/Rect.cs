@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Rect (Unity engine): 2D rectangle by position and size.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -29,8 +28,5 @@ namespace UnityEngine
 
         public bool Contains(Vector2 point) =>
             point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture,
-            "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
     }
 }

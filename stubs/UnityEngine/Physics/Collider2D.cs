@@ -80,15 +80,13 @@ namespace UnityEngine
             return world;
         }
 
-        // Entry distance of a ray along a unit direction; 0 with normal -direction when it starts inside.
-        internal bool Raycast(Vector2 origin, Vector2 direction, float maxDistance, out float distance, out Vector2 normal)
+        // Entry distance of a ray along a unit direction; 0 when it starts inside.
+        internal bool Raycast(Vector2 origin, Vector2 direction, float maxDistance, out float distance)
         {
             distance = float.PositiveInfinity;
-            normal = default;
             if (OverlapPoint(origin))
             {
                 distance = 0f;
-                normal = -direction;
                 return true;
             }
 
@@ -109,7 +107,6 @@ namespace UnityEngine
                 }
 
                 distance = t;
-                normal = (origin + direction * t - center).normalized;
                 return true;
             }
 
@@ -134,11 +131,6 @@ namespace UnityEngine
                     }
 
                     distance = t;
-                    normal = new Vector2(edge.y, -edge.x).normalized;
-                    if (Vector2.Dot(normal, direction) > 0f)
-                    {
-                        normal = -normal;
-                    }
                 }
             }
 
@@ -204,15 +196,10 @@ namespace UnityEngine
             new[] { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) }
         };
 
-        public int pathCount
-        {
-            get => _paths.Length;
-            set => System.Array.Resize(ref _paths, value);
-        }
+        public int pathCount => _paths.Length;
 
         public Vector2[] points
         {
-            get => GetPath(0);
             set => SetPath(0, value);
         }
 

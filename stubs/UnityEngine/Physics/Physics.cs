@@ -7,10 +7,9 @@ namespace UnityEngine
         public bool isTrigger;
 
         // Entry distance along a unit world direction; like Unity, a ray that starts inside misses.
-        internal virtual bool Raycast(Ray ray, float maxDistance, out float distance, out Vector3 normal)
+        internal virtual bool Raycast(Ray ray, float maxDistance, out float distance)
         {
             distance = 0f;
-            normal = default;
             return false;
         }
     }
@@ -20,10 +19,9 @@ namespace UnityEngine
         public Vector3 center;
         public Vector3 size = Vector3.one;
 
-        internal override bool Raycast(Ray ray, float maxDistance, out float distance, out Vector3 normal)
+        internal override bool Raycast(Ray ray, float maxDistance, out float distance)
         {
             distance = 0f;
-            normal = default;
 
             // Local space is affine in the world ray, so the local parameter is the world distance.
             Vector3 o3 = transform.InverseTransformPoint(ray.origin) - center;
@@ -70,20 +68,13 @@ namespace UnityEngine
                 return false;
             }
 
-            float[] n = new float[3];
-            n[enterAxis] = direction[enterAxis] > 0f ? -1f : 1f;
-            Vector3 localNormal = new Vector3(n[0], n[1], n[2]);
             distance = enter;
-            normal = transform.TransformDirection(localNormal).normalized;
             return true;
         }
     }
 
     public struct RaycastHit
     {
-        public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
-        public float distance { get; internal set; }
         public Collider collider { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
     }
@@ -104,10 +95,10 @@ namespace UnityEngine
                     continue;
                 }
 
-                if (collider.Raycast(unit, maxDistance, out float distance, out Vector3 normal) && distance < best)
+                if (collider.Raycast(unit, maxDistance, out float distance) && distance < best)
                 {
                     best = distance;
-                    hitInfo = new RaycastHit { point = unit.GetPoint(distance), normal = normal, distance = distance, collider = collider };
+                    hitInfo = new RaycastHit { collider = collider };
                 }
             }
 

@@ -7,12 +7,7 @@ namespace UnityEngine
     {
         public Collider2D collider { get; internal set; }
         public Vector2 point { get; internal set; }
-        public Vector2 normal { get; internal set; }
         public float distance { get; internal set; }
-        public float fraction { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public static class Physics2D
@@ -35,16 +30,9 @@ namespace UnityEngine
             Vector2 unit = direction.normalized;
             foreach (Collider2D collider in Colliders(layerMask))
             {
-                if (collider.Raycast(origin, unit, distance, out float t, out Vector2 normal))
+                if (collider.Raycast(origin, unit, distance, out float t))
                 {
-                    hits.Add(new RaycastHit2D
-                    {
-                        collider = collider,
-                        point = origin + unit * t,
-                        normal = normal,
-                        distance = t,
-                        fraction = float.IsPositiveInfinity(distance) || distance <= 0f ? 0f : t / distance
-                    });
+                    hits.Add(new RaycastHit2D { collider = collider, point = origin + unit * t, distance = t });
                 }
             }
 
@@ -73,14 +61,7 @@ namespace UnityEngine
                 Vector2 point = ray.GetPoint(t);
                 if (collider.OverlapPoint(point))
                 {
-                    hits.Add(new RaycastHit2D
-                    {
-                        collider = collider,
-                        point = point,
-                        normal = -(Vector2)direction,
-                        distance = t,
-                        fraction = float.IsPositiveInfinity(distance) || distance <= 0f ? 0f : t / distance
-                    });
+                    hits.Add(new RaycastHit2D { collider = collider, point = point, distance = t });
                 }
             }
 

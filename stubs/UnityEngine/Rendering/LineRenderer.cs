@@ -3,21 +3,18 @@ namespace UnityEngine
 {
     public enum LineAlignment
     {
-        View = 0,
-        TransformZ = 1
+        View = 0
     }
 
     public enum LineTextureMode
     {
-        Stretch = 0,
-        Tile = 1
+        Stretch = 0
     }
 
     public class LineRenderer : Renderer
     {
         // Replaced whole when resized, so a shallow copy on Instantiate only shares until the next change.
         private Vector3[] _positions = new Vector3[0];
-        private Gradient _colorGradient = new Gradient();
 
         public bool useWorldSpace = true;
         public LineAlignment alignment = LineAlignment.View;
@@ -40,33 +37,18 @@ namespace UnityEngine
 
         public float startWidth
         {
-            get => widthCurve.Evaluate(0f) * widthMultiplier;
             set => widthCurve = new AnimationCurve(new Keyframe(0f, Unscaled(value)), new Keyframe(1f, widthCurve.Evaluate(1f)));
         }
 
         public float endWidth
         {
-            get => widthCurve.Evaluate(1f) * widthMultiplier;
             set => widthCurve = new AnimationCurve(new Keyframe(0f, widthCurve.Evaluate(0f)), new Keyframe(1f, Unscaled(value)));
         }
 
-        public Gradient colorGradient
-        {
-            get => _colorGradient;
-            set => _colorGradient = value ?? new Gradient();
-        }
-
-        public Color startColor
-        {
-            get => _colorGradient.Evaluate(0f);
-            set => SetEndColors(value, endColor);
-        }
-
-        public Color endColor
-        {
-            get => _colorGradient.Evaluate(1f);
-            set => SetEndColors(startColor, value);
-        }
+        // Kept as given; nothing reads them back, so the end colours and the gradient are not tied together here.
+        public Gradient colorGradient { get; set; } = new Gradient();
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
 
         public void SetPosition(int index, Vector3 position)
         {
@@ -85,15 +67,6 @@ namespace UnityEngine
         }
 
         private float Unscaled(float width) => widthMultiplier == 0f ? width : width / widthMultiplier;
-
-        private void SetEndColors(Color start, Color end)
-        {
-            var gradient = new Gradient();
-            gradient.SetKeys(
-                new[] { new GradientColorKey(start, 0f), new GradientColorKey(end, 1f) },
-                new[] { new GradientAlphaKey(start.a, 0f), new GradientAlphaKey(end.a, 1f) });
-            _colorGradient = gradient;
-        }
 
         internal override Bounds ComputeBounds()
         {

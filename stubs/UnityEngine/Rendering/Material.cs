@@ -42,19 +42,14 @@ namespace UnityEngine
 
         public bool isEmpty => _values.Count == 0;
 
-        public void Clear() => _values.Clear();
-
         public void SetFloat(string name, float value) => _values[Shader.PropertyToID(name)] = value;
         public void SetColor(string name, Color value) => _values[Shader.PropertyToID(name)] = value;
         public void SetColor(int nameID, Color value) => _values[nameID] = value;
         public void SetTexture(string name, Texture value) => _values[Shader.PropertyToID(name)] = value;
         public void SetTexture(int nameID, Texture value) => _values[nameID] = value;
 
-        public float GetFloat(string name) => Get(Shader.PropertyToID(name), 0f);
         public Color GetColor(string name) => Get(Shader.PropertyToID(name), default(Color));
-        public Color GetColor(int nameID) => Get(nameID, default(Color));
         public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name), null);
-        public Texture GetTexture(int nameID) => Get<Texture>(nameID, null);
 
         private T Get<T>(int id, T fallback) => _values.TryGetValue(id, out object value) && value is T typed ? typed : fallback;
     }
@@ -66,24 +61,12 @@ namespace UnityEngine
 
         public Material(Shader shader)
         {
-            this.shader = shader;
         }
 
-        public Material(Material source)
-        {
-            shader = source.shader;
-            name = source.name;
-            renderQueue = source.renderQueue;
-            _properties._values = new Dictionary<int, object>(source._properties._values);
-            _tags = new Dictionary<string, string>(source._tags);
-        }
-
-        public Shader shader { get; set; }
         public int renderQueue { get; set; } = -1;
 
         public Color color
         {
-            get => GetColor("_Color");
             set => SetColor("_Color", value);
         }
 
@@ -96,14 +79,13 @@ namespace UnityEngine
         public void SetInt(string name, int value) => _properties.SetFloat(name, value);
         public void SetColor(string name, Color value) => _properties.SetColor(name, value);
         public void SetTexture(string name, Texture value) => _properties.SetTexture(name, value);
-        public float GetFloat(string name) => _properties.GetFloat(name);
-        public Color GetColor(string name) => _properties.GetColor(name);
-        public Texture GetTexture(string name) => _properties.GetTexture(name);
     }
 
     public static class Graphics
     {
-        public static void SetRenderTarget(RenderTexture renderTexture) => RenderTexture.active = renderTexture;
+        public static void SetRenderTarget(RenderTexture renderTexture)
+        {
+        }
     }
 
     public static class GL

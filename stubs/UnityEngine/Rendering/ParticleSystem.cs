@@ -9,13 +9,11 @@ namespace UnityEngine
 
     public enum ParticleSystemSimulationSpace
     {
-        Local = 0,
         World = 1
     }
 
     public enum ParticleSystemNoiseQuality
     {
-        Low = 0,
         Medium = 1,
         High = 2
     }
@@ -112,25 +110,16 @@ namespace UnityEngine
             }
         }
 
+        // Nothing reads a curve or gradient back: they keep nothing.
         public struct MinMaxCurve
         {
             public MinMaxCurve(float constant)
             {
-                this.constant = constant;
-                curveMultiplier = 0f;
-                curve = null;
             }
 
             public MinMaxCurve(float multiplier, AnimationCurve curve)
             {
-                constant = 0f;
-                curveMultiplier = multiplier;
-                this.curve = curve;
             }
-
-            public float constant { get; set; }
-            public float curveMultiplier { get; set; }
-            public AnimationCurve curve { get; set; }
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
@@ -139,18 +128,11 @@ namespace UnityEngine
         {
             public MinMaxGradient(Color color)
             {
-                this.color = color;
-                gradient = null;
             }
 
             public MinMaxGradient(Gradient gradient)
             {
-                color = Color.white;
-                this.gradient = gradient;
             }
-
-            public Color color { get; set; }
-            public Gradient gradient { get; set; }
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
@@ -171,15 +153,15 @@ namespace UnityEngine
 
             internal MainModule(ParticleSystem system) => _s = system;
 
-            public bool playOnAwake { get => _s._playOnAwake; set => _s._playOnAwake = value; }
-            public bool loop { get => _s._loop; set => _s._loop = value; }
-            public float duration { get => _s._duration; set => _s._duration = value; }
-            public ParticleSystemSimulationSpace simulationSpace { get => _s._simulationSpace; set => _s._simulationSpace = value; }
-            public MinMaxCurve startLifetime { get => _s._startLifetime; set => _s._startLifetime = value; }
-            public MinMaxCurve startSpeed { get => _s._startSpeed; set => _s._startSpeed = value; }
-            public MinMaxCurve startSize { get => _s._startSize; set => _s._startSize = value; }
-            public MinMaxGradient startColor { get => _s._startColor; set => _s._startColor = value; }
-            public int maxParticles { get => _s._maxParticles; set => _s._maxParticles = value; }
+            public bool playOnAwake { set => _s._playOnAwake = value; }
+            public bool loop { set => _s._loop = value; }
+            public float duration { set => _s._duration = value; }
+            public ParticleSystemSimulationSpace simulationSpace { set => _s._simulationSpace = value; }
+            public MinMaxCurve startLifetime { set => _s._startLifetime = value; }
+            public MinMaxCurve startSpeed { set => _s._startSpeed = value; }
+            public MinMaxCurve startSize { set => _s._startSize = value; }
+            public MinMaxGradient startColor { set => _s._startColor = value; }
+            public int maxParticles { set => _s._maxParticles = value; }
         }
 
         public struct EmissionModule
@@ -188,7 +170,7 @@ namespace UnityEngine
 
             internal EmissionModule(ParticleSystem system) => _s = system;
 
-            public bool enabled { get => _s._emissionEnabled; set => _s._emissionEnabled = value; }
+            public bool enabled { set => _s._emissionEnabled = value; }
         }
 
         public struct ShapeModule
@@ -197,7 +179,7 @@ namespace UnityEngine
 
             internal ShapeModule(ParticleSystem system) => _s = system;
 
-            public bool enabled { get => _s._shapeEnabled; set => _s._shapeEnabled = value; }
+            public bool enabled { set => _s._shapeEnabled = value; }
         }
 
         public struct ColorOverLifetimeModule
@@ -206,8 +188,8 @@ namespace UnityEngine
 
             internal ColorOverLifetimeModule(ParticleSystem system) => _s = system;
 
-            public bool enabled { get => _s._colorOverLifetimeEnabled; set => _s._colorOverLifetimeEnabled = value; }
-            public MinMaxGradient color { get => _s._colorOverLifetime; set => _s._colorOverLifetime = value; }
+            public bool enabled { set => _s._colorOverLifetimeEnabled = value; }
+            public MinMaxGradient color { set => _s._colorOverLifetime = value; }
         }
 
         public struct SizeOverLifetimeModule
@@ -216,8 +198,8 @@ namespace UnityEngine
 
             internal SizeOverLifetimeModule(ParticleSystem system) => _s = system;
 
-            public bool enabled { get => _s._sizeOverLifetimeEnabled; set => _s._sizeOverLifetimeEnabled = value; }
-            public MinMaxCurve size { get => _s._sizeOverLifetime; set => _s._sizeOverLifetime = value; }
+            public bool enabled { set => _s._sizeOverLifetimeEnabled = value; }
+            public MinMaxCurve size { set => _s._sizeOverLifetime = value; }
         }
 
         public struct NoiseModule
@@ -226,11 +208,11 @@ namespace UnityEngine
 
             internal NoiseModule(ParticleSystem system) => _s = system;
 
-            public bool enabled { get => _s._noiseEnabled; set => _s._noiseEnabled = value; }
-            public ParticleSystemNoiseQuality quality { get => _s._noiseQuality; set => _s._noiseQuality = value; }
-            public MinMaxCurve strength { get => _s._noiseStrength; set => _s._noiseStrength = value; }
-            public float frequency { get => _s._noiseFrequency; set => _s._noiseFrequency = value; }
-            public bool damping { get => _s._noiseDamping; set => _s._noiseDamping = value; }
+            public bool enabled { set => _s._noiseEnabled = value; }
+            public ParticleSystemNoiseQuality quality { set => _s._noiseQuality = value; }
+            public MinMaxCurve strength { set => _s._noiseStrength = value; }
+            public float frequency { set => _s._noiseFrequency = value; }
+            public bool damping { set => _s._noiseDamping = value; }
         }
     }
 }

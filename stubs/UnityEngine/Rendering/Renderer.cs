@@ -28,7 +28,6 @@ namespace UnityEngine
 
     public enum MotionVectorGenerationMode
     {
-        Camera = 0,
         Object = 1,
         ForceNoMotion = 2
     }
@@ -41,8 +40,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        private Material _sharedMaterial;
-        private bool _ownsMaterial;
         private Dictionary<int, object> _propertyBlock;
 
         public bool enabled = true;
@@ -57,29 +54,10 @@ namespace UnityEngine
 
         public Bounds bounds => ComputeBounds();
 
-        public Material sharedMaterial
-        {
-            get => _sharedMaterial;
-            set
-            {
-                _sharedMaterial = value;
-                _ownsMaterial = false;
-            }
-        }
+        public Material sharedMaterial { get; set; }
 
-        // Like Unity, reading material gives this renderer its own copy of the shared one.
         public Material material
         {
-            get
-            {
-                if (!_ownsMaterial && _sharedMaterial != null)
-                {
-                    _sharedMaterial = new Material(_sharedMaterial) { name = _sharedMaterial.name + " (Instance)" };
-                    _ownsMaterial = true;
-                }
-
-                return _sharedMaterial;
-            }
             set => sharedMaterial = value;
         }
 

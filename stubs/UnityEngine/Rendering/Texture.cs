@@ -19,8 +19,7 @@ namespace UnityEngine
     public enum FilterMode
     {
         Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
+        Bilinear = 1
     }
 
     public enum TextureWrapMode
@@ -60,16 +59,11 @@ namespace UnityEngine
         {
             _width = width;
             _height = height;
-            format = textureFormat;
             _pixels = new Color32[width * height];
         }
 
-        public TextureFormat format { get; }
-
         // Pixels are kept after Apply(..., makeNoLongerReadable: true) too, so a host can read them back.
         public void SetPixels32(Color32[] colors) => _pixels = (Color32[])colors.Clone();
-
-        public Color32[] GetPixels32() => (Color32[])_pixels.Clone();
 
         public Color GetPixel(int x, int y)
         {
@@ -91,14 +85,8 @@ namespace UnityEngine
         {
             _width = width;
             _height = height;
-            this.depth = depth;
-            this.format = format;
         }
 
-        public static RenderTexture active { get; set; }
-
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
         public bool useMipMap { get; set; }
         public bool autoGenerateMips { get; set; } = true;
         public int antiAliasing { get; set; } = 1;

@@ -6,8 +6,7 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode
     {
-        Single,
-        Additive
+        Single
     }
 
     public struct Scene : IEquatable<Scene>
@@ -26,20 +25,6 @@ namespace UnityEngine.SceneManagement
         public bool isLoaded => SceneManager.s_loaded.Contains(_handle);
 
         public bool IsValid() => SceneManager.s_names.ContainsKey(_handle);
-
-        public GameObject[] GetRootGameObjects()
-        {
-            var roots = new List<GameObject>();
-            foreach (GameObject go in UnityHost.s_objects)
-            {
-                if (go._transform._parent == null && !go._isPrefabAsset && go._sceneHandle == _handle)
-                {
-                    roots.Add(go);
-                }
-            }
-
-            return roots.ToArray();
-        }
 
         public bool Equals(Scene other) => _handle == other._handle;
 
@@ -60,7 +45,7 @@ namespace UnityEngine.SceneManagement
         private static int s_nextHandle;
         private static int s_activeHandle;
         private static int s_buildingHandle;
-        private static (string name, LoadSceneMode mode)? s_pending;
+        private static string s_pending;
 
         static SceneManager()
         {
@@ -73,7 +58,8 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => new Scene(s_activeHandle);
 
         // Never while the caller runs: at the end of the current frame (or of the next one when called between frames).
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
+        // Single is the only mode the game names.
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             if (!s_builders.ContainsKey(sceneName ?? string.Empty))
             {
@@ -81,7 +67,7 @@ namespace UnityEngine.SceneManagement
                 return;
             }
 
-            s_pending = (sceneName, mode);
+            s_pending = sceneName;
         }
 
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
@@ -100,38 +86,31 @@ namespace UnityEngine.SceneManagement
             if (s_pending is { } pending)
             {
                 s_pending = null;
-                LoadNow(pending.name, pending.mode);
+                LoadNow(pending);
             }
         }
 
-        internal static void LoadNow(string sceneName, LoadSceneMode mode)
+        internal static void LoadNow(string sceneName)
         {
-            if (mode == LoadSceneMode.Single)
+            foreach (GameObject go in UnityHost.s_objects.ToArray())
             {
-                foreach (GameObject go in UnityHost.s_objects.ToArray())
+                bool dontSave = (go.hideFlags & HideFlags.DontSave) == HideFlags.DontSave;
+                if (!go._destroyed && go._transform._parent == null && !go._isPrefabAsset && !dontSave)
                 {
-                    bool dontSave = (go.hideFlags & HideFlags.DontSave) == HideFlags.DontSave;
-                    if (!go._destroyed && go._transform._parent == null && !go._isPrefabAsset && !dontSave)
-                    {
-                        UnityHost.DestroyNow(go);
-                    }
+                    UnityHost.DestroyNow(go);
                 }
-
-                foreach (int unloaded in s_loaded)
-                {
-                    s_names.Remove(unloaded);
-                }
-
-                s_loaded.Clear();
             }
 
+            foreach (int unloaded in s_loaded)
+            {
+                s_names.Remove(unloaded);
+            }
+
+            s_loaded.Clear();
             int handle = ++s_nextHandle;
             s_names[handle] = sceneName;
             s_loaded.Add(handle);
-            if (mode == LoadSceneMode.Single)
-            {
-                s_activeHandle = handle;
-            }
+            s_activeHandle = handle;
 
             s_buildingHandle = handle;
             UnityHost.s_suspend++;

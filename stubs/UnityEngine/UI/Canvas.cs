@@ -3,9 +3,7 @@ namespace UnityEngine
 {
     public enum RenderMode
     {
-        ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace
+        ScreenSpaceOverlay
     }
 
     // A root Screen Space - Overlay canvas drives its RectTransform to the screen (see RectTransform).
@@ -13,7 +11,7 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
+        public Camera worldCamera { get; }
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -21,9 +19,8 @@ namespace UnityEngine
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
 
-        // Unity's walk up the hierarchy: every enabled group counts until one that ignores its parents.
+        // Unity's walk up the hierarchy: every enabled group counts (none ignores its parents here).
         internal static bool Allow(Transform from, bool raycast)
         {
             for (var t = from; t != null; t = t.parent)
@@ -37,11 +34,6 @@ namespace UnityEngine
                 if (!(raycast ? group.blocksRaycasts : group.interactable))
                 {
                     return false;
-                }
-
-                if (group.ignoreParentGroups)
-                {
-                    return true;
                 }
             }
 

@@ -38,14 +38,7 @@ namespace UnityEngine.UI
                     continue;
                 }
 
-                resultAppendList.Add(new RaycastResult
-                {
-                    gameObject = graphic.gameObject,
-                    module = this,
-                    depth = depth,
-                    index = resultAppendList.Count,
-                    screenPosition = eventData.position
-                });
+                resultAppendList.Add(new RaycastResult { gameObject = graphic.gameObject, module = this });
             }
         }
     }

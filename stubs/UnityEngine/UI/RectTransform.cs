@@ -17,25 +17,21 @@ namespace UnityEngine
 
         public Vector2 anchorMin
         {
-            get { Sync(); return _anchorMin; }
             set { Sync(); _anchorMin = value; Sync(true, true); }
         }
 
         public Vector2 anchorMax
         {
-            get { Sync(); return _anchorMax; }
             set { Sync(); _anchorMax = value; Sync(true, true); }
         }
 
         public Vector2 pivot
         {
-            get { Sync(); return _pivot; }
             set { Sync(); _pivot = value; Sync(true, true); }
         }
 
         public Vector2 sizeDelta
         {
-            get { Sync(); return _sizeDelta; }
             set { Sync(); _sizeDelta = value; Sync(true, true); }
         }
 

@@ -56,7 +56,7 @@ namespace UnityEngine.UI
         {
         }
 
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
         public bool interactable { get; set; } = true;
 
         // Interactable and no enclosing CanvasGroup forbids interaction.
