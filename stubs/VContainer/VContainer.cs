@@ -141,11 +141,7 @@ namespace VContainer
         {
             foreach (RegistrationBuilder registration in _registrations)
             {
-                if (registration.HasInstance && registration.Instance is MonoBehaviour)
-                {
-                    container.Inject(registration.Instance);
-                }
-                else if (registration.FindComponent != null)
+                if (registration.FindComponent != null)
                 {
                     container.Resolve(registration);
                 }

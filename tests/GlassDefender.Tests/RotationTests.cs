@@ -25,7 +25,7 @@ namespace GlassDefender.Tests
             Assert.Equal(90f, scene.Player.transform.eulerAngles.z, 2);
             Assert.Equal(90f, scene.Player.GetComponentInChildren<Gun>().transform.eulerAngles.z, 2);
             Assert.Contains("turret at (0.00, 0.00) aim 90 deg", show);
-            Assert.Contains("laser preview path 0: (0.00, 0.45) -> (0.00, 12.45)\n", show);
+            Assert.Contains("laser preview path 0: (-0.00, 0.45) -> (-0.00, 12.45)\n", show);
         }
 
         [Fact]

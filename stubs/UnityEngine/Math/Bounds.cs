@@ -27,24 +27,16 @@ namespace UnityEngine
         public Vector3 min => _center - _extents;
         public Vector3 max => _center + _extents;
 
-        private void SetMinMax(Vector3 min, Vector3 max)
-        {
-            _extents = (max - min) * 0.5f;
-            _center = min + _extents;
-        }
+        public void Encapsulate(Vector3 point) => Encapsulate(new Bounds(point, Vector3.zero));
 
-        public void Encapsulate(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            SetMinMax(
-                new Vector3(Math.Min(lo.x, point.x), Math.Min(lo.y, point.y), Math.Min(lo.z, point.z)),
-                new Vector3(Math.Max(hi.x, point.x), Math.Max(hi.y, point.y), Math.Max(hi.z, point.z)));
-        }
-
+        // Grows to the smallest box that holds both.
         public void Encapsulate(Bounds bounds)
         {
-            Encapsulate(bounds.center - bounds.extents);
-            Encapsulate(bounds.center + bounds.extents);
+            Vector3 a = min, b = max, c = bounds.min, d = bounds.max;
+            var low = new Vector3(Math.Min(a.x, c.x), Math.Min(a.y, c.y), Math.Min(a.z, c.z));
+            var high = new Vector3(Math.Max(b.x, d.x), Math.Max(b.y, d.y), Math.Max(b.z, d.z));
+            _center = (low + high) * 0.5f;
+            _extents = (high - low) * 0.5f;
         }
     }
 }

@@ -43,42 +43,46 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
 
+        // Hermite ease 3t^2 - 2t^3 between the two values, t clamped to [0, 1].
         public static float SmoothStep(float from, float to, float t)
         {
-            t = Clamp01(t);
-            t = -2f * t * t * t + 3f * t * t;
-            return to * t + from * (1f - t);
+            float s = Clamp01(t);
+            return from + (to - from) * (s * s * (3f - 2f * s));
         }
 
-        public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
+        // The remainder of t over length, in [0, length]; C#'s % keeps the sign of t, and Abs turns -0 into 0.
+        public static float Repeat(float t, float length)
+        {
+            float rest = t % length;
+            return rest < 0f ? rest + length : Math.Abs(rest);
+        }
 
         public static float MoveTowards(float current, float target, float maxDelta) =>
             Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
 
+        // Equal, or apart by no more than a millionth of the larger magnitude.
         public static bool Approximately(float a, float b) =>
-            Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);
+            a == b || Math.Abs(a - b) <= 1e-6f * Math.Max(Math.Abs(a), Math.Abs(b));
 
-        // Unity's critically damped spring, with Time.deltaTime and no speed limit.
+        // A critically damped spring drawing current to target, stepped exactly over Time.deltaTime (no speed limit).
+        // With w = 2 / smoothTime and the offset e = current - target, e(t) = (e + (v + w e) t) exp(-w t)
+        // and its velocity is (v - w (v + w e) t) exp(-w t). A step that would pass the target stops on it.
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
         {
-            float deltaTime = Time.deltaTime;
-            smoothTime = Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float x = omega * deltaTime;
-            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-            float change = current - target;
-            float originalTo = target;
-            target = current - change;
-            float temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * exp;
-            float output = target + (change + temp) * exp;
-            if (originalTo - current > 0f == output > originalTo)
+            float step = Time.deltaTime;
+            float w = 2f / Max(smoothTime, 1e-4f);
+            float offset = current - target;
+            float drive = currentVelocity + w * offset;
+            float decay = (float)Math.Exp(-w * step);
+            float next = target + (offset + drive * step) * decay;
+            currentVelocity = (currentVelocity - w * drive * step) * decay;
+            if ((target - current) * (target - next) < 0f)
             {
-                output = originalTo;
-                currentVelocity = (output - originalTo) / deltaTime;
+                currentVelocity = 0f;
+                return target;
             }
 
-            return output;
+            return next;
         }
     }
 }

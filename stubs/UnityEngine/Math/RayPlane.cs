@@ -29,18 +29,13 @@ namespace UnityEngine
             _distance = -Vector3.Dot(_normal, inPoint);
         }
 
-        // Unity: enter is set even when false (negative for a plane behind the ray, 0 when parallel).
+        // The origin's signed height over the plane, divided by how fast the ray closes on it. enter is set even
+        // when false: negative for a plane behind the ray, 0 for a ray parallel to it.
         public bool Raycast(Ray ray, out float enter)
         {
-            float vdot = Vector3.Dot(ray.direction, _normal);
-            float ndot = -Vector3.Dot(ray.origin, _normal) - _distance;
-            if (Mathf.Approximately(vdot, 0f))
-            {
-                enter = 0f;
-                return false;
-            }
-
-            enter = ndot / vdot;
+            float height = Vector3.Dot(_normal, ray.origin) + _distance;
+            float closing = -Vector3.Dot(_normal, ray.direction);
+            enter = closing == 0f ? 0f : height / closing;
             return enter > 0f;
         }
     }

@@ -47,17 +47,19 @@ namespace UnityEngine.UI
 
         public Rect GetPixelAdjustedRect() => rectTransform.rect;
 
-        // Unity's default: one quad over the rect in the graphic's colour.
+        // The default mesh: one quad over the rect in the graphic's colour, corners clockwise from the bottom left,
+        // each corner's uv its place in the rect.
         protected virtual void OnPopulateMesh(VertexHelper vh)
         {
-            var r = GetPixelAdjustedRect();
+            Rect area = GetPixelAdjustedRect();
             vh.Clear();
-            vh.AddVert(new Vector3(r.xMin, r.yMin, 0f), _color, new Vector2(0f, 0f));
-            vh.AddVert(new Vector3(r.xMin, r.yMax, 0f), _color, new Vector2(0f, 1f));
-            vh.AddVert(new Vector3(r.xMax, r.yMax, 0f), _color, new Vector2(1f, 1f));
-            vh.AddVert(new Vector3(r.xMax, r.yMin, 0f), _color, new Vector2(1f, 0f));
+            foreach (var uv in new[] { Vector2.zero, Vector2.up, Vector2.one, Vector2.right })
+            {
+                vh.AddVert(new Vector3(area.x + area.width * uv.x, area.y + area.height * uv.y, 0f), _color, uv);
+            }
+
             vh.AddTriangle(0, 1, 2);
-            vh.AddTriangle(2, 3, 0);
+            vh.AddTriangle(0, 2, 3);
         }
 
         protected virtual void OnEnable()
