@@ -63,6 +63,8 @@ namespace UnityEngine
 
         public Vector3 up => rotation * Vector3.up;
 
+        public Vector3 right => rotation * Vector3.right;
+
         public Transform parent => _parent;
 
         public Transform root

@@ -60,10 +60,13 @@ namespace Client.Gameplay.Combat
                 Remove(EnemyRemovalReason.ReachedBase);
         }
 
+        // The enemy keeps its spawner's rotation, so the step is read along its own right, not world x; a part
+        // below a thousandth of the step is the rotation's rounding, not a turn.
         public void FaceDirection(Vector2 direction)
         {
-            if (Mathf.Abs(direction.x) > Mathf.Epsilon)
-                _spriteRenderer.flipX = direction.x < 0f;
+            float alongRight = Vector2.Dot(direction, transform.right);
+            if (Mathf.Abs(alongRight) > direction.magnitude * 0.001f)
+                _spriteRenderer.flipX = alongRight < 0f;
         }
 
         public void PlayMovementFeedback()
