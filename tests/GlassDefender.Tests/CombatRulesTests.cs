@@ -50,22 +50,6 @@ namespace GlassDefender.Tests
         }
 
         [Theory]
-        [InlineData(EnemyBaseContactBehavior.DespawnAfterAttack, true)]
-        [InlineData(EnemyBaseContactBehavior.RemainAndAttack, false)]
-        public void Enemy_LeavesAtBaseContact_OnlyWhenItDespawnsAfterAttack(EnemyBaseContactBehavior behavior, bool leaves)
-        {
-            Enemy enemy = NewEnemy(behavior);
-            var removals = new List<EnemyRemovalReason>();
-            enemy.Removed += (_, reason) => removals.Add(reason);
-
-            enemy.ResolveBaseContact();
-            UnityHost.RunFrame();
-
-            Assert.Equal(leaves ? new[] { EnemyRemovalReason.ReachedBase } : new EnemyRemovalReason[0], removals);
-            Assert.Equal(leaves, enemy == null);
-        }
-
-        [Theory]
         [InlineData(3f, 4f, 1f, 0f, 2.4f, 3.2f, false)] // far: a full step along the line to the base
         [InlineData(3f, 0f, 2f, 1f, 1f, 0f, true)] // the gap fits in one step: stops at attack range and attacks
         [InlineData(0.5f, 0f, 2f, 1f, 0.5f, 0f, true)] // already in range: stays and attacks

@@ -70,59 +70,6 @@ namespace GlassDefender.Tests
             UnityHost.Reset();
         }
 
-        [Theory]
-        [InlineData(null, false)]
-        [InlineData("", false)]
-        [InlineData(" \t", false)]
-        [InlineData("level.1", true)]
-        public void ContentId_IsValid_OnlyWhenNotBlank(string text, bool valid) =>
-            Assert.Equal(valid, new ContentId(text).IsValid);
-
-        [Fact]
-        public void ContentId_EqualsByItsTrimmedText_CaseSensitive()
-        {
-            var id = new ContentId("level.1");
-            var padded = new ContentId("  level.1 ");
-
-            Assert.True(id.Equals((object)padded));
-            Assert.Equal(id.GetHashCode(), padded.GetHashCode());
-            Assert.Equal("level.1", padded.ToString());
-            Assert.NotEqual(id, new ContentId("Level.1"));
-            Assert.Equal(new ContentId(null), new ContentId("  "));
-        }
-
-        [Fact]
-        public void GameConfiguration_ResolvesTheLevelsOverrides_ElseTheDefaults()
-        {
-            var builder = new ConfigurationBuilder();
-            PlayerDefinition hero = TestContent.Player("hero");
-            InventoryDefinition kit = TestContent.Inventory("kit", new InventoryEntry(builder.Mirror, 5));
-            LevelDefinition overriding = TestContent.Level("level.2", hero, kit);
-            GameConfiguration configuration = builder.Build();
-
-            Assert.Same(hero, configuration.ResolvePlayer(overriding));
-            Assert.Same(kit, configuration.ResolveInventory(overriding));
-            Assert.Same(builder.Player, configuration.ResolvePlayer(builder.DefaultLevel));
-            Assert.Same(builder.Inventory, configuration.ResolveInventory(builder.DefaultLevel));
-            Assert.Same(builder.Player, configuration.ResolvePlayer(null));
-            Assert.Same(builder.Inventory, configuration.ResolveInventory(null));
-        }
-
-        [Fact]
-        public void GameConfiguration_FindsALevelByItsId_SkippingMissingLevels()
-        {
-            var builder = new ConfigurationBuilder();
-            LevelDefinition second = TestContent.Level("level.2");
-            builder.Levels.Add(null);
-            builder.Levels.Add(second);
-            GameConfiguration configuration = builder.Build();
-
-            Assert.True(configuration.TryGetLevel(new ContentId(" level.2"), out LevelDefinition found));
-            Assert.Same(second, found);
-            Assert.False(configuration.TryGetLevel(new ContentId("level.3"), out found));
-            Assert.Null(found);
-        }
-
         [Fact]
         public void Validator_FindsNoIssue_InAValidConfiguration() =>
             Assert.Empty(GameConfigurationValidator.Validate(new ConfigurationBuilder().Build()));

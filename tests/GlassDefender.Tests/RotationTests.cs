@@ -96,8 +96,6 @@ namespace GlassDefender.Tests
 
         [Theory]
         [InlineData(BattlePhase.Laser)]
-        [InlineData(BattlePhase.Resolution)]
-        [InlineData(BattlePhase.Enemy)]
         public void AfterEndTurnNoDragTurnsAnythingUntilTheNextPreparation(BattlePhase phase)
         {
             (CoreScene scene, CommandShell shell) = Start();

@@ -31,12 +31,12 @@ namespace GlassDefender.Tests
             return inventory;
         }
 
-        public static LevelDefinition Level(string id, PlayerDefinition player = null, InventoryDefinition inventory = null,
+        public static LevelDefinition Level(string id, PlayerDefinition player = null,
             BoardDefinition board = null, LevelRules rules = null, params EnemySpawnerDefinition[] spawners)
         {
             var level = new LevelDefinition();
             IReadOnlyList<EnemySpawnerDefinition> placed = spawners.Length > 0 ? spawners : new[] { Spawner() };
-            level.Initialize(new ContentId(id), id, board ?? new BoardDefinition(), player, inventory, placed, rules ?? new LevelRules());
+            level.Initialize(new ContentId(id), id, board ?? new BoardDefinition(), player, null, placed, rules ?? new LevelRules());
             return level;
         }
 

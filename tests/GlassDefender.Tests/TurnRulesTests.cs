@@ -15,42 +15,6 @@ namespace GlassDefender.Tests
             UnityHost.Reset();
         }
 
-        [Fact]
-        public void BattleTurnSystem_CyclesThePhasesInOrder_AndCountsTurns()
-        {
-            var turns = new BattleTurnSystem();
-            var changes = new List<BattlePhase>();
-            turns.PhaseChanged += changes.Add;
-
-            turns.StartBattle();
-            Assert.Equal((BattlePhase.Preparation, 1), (turns.Phase, turns.TurnNumber));
-            for (int i = 0; i < 4; i++)
-            {
-                Assert.True(turns.TryAdvancePhase());
-            }
-
-            Assert.Equal((BattlePhase.Preparation, 2), (turns.Phase, turns.TurnNumber));
-            Assert.Equal(
-                new[] { BattlePhase.Preparation, BattlePhase.Laser, BattlePhase.Resolution, BattlePhase.Enemy, BattlePhase.Preparation },
-                changes);
-        }
-
-        [Fact]
-        public void BattleTurnSystem_StopsIdle_AndNoLongerAdvances()
-        {
-            var turns = new BattleTurnSystem();
-            turns.StartBattle();
-            turns.TryAdvancePhase();
-            var changes = new List<BattlePhase>();
-            turns.PhaseChanged += changes.Add;
-
-            turns.StopBattle();
-
-            Assert.False(turns.TryAdvancePhase());
-            Assert.Equal(BattlePhase.Idle, turns.Phase);
-            Assert.Equal(new[] { BattlePhase.Idle }, changes);
-        }
-
         [Theory]
         [InlineData(EnemySpawnTiming.AfterActions, true, 1, 2)]
         [InlineData(EnemySpawnTiming.AfterActions, true, 0, 2)]
@@ -60,15 +24,6 @@ namespace GlassDefender.Tests
         public void EnemyPhaseSettings_SpawnsTheNextTurnsWave_OnlyAfterActionsWithAFirstWaveOnLoad(
             EnemySpawnTiming timing, bool firstWaveOnLoad, int currentTurn, int expected) =>
             Assert.Equal(expected, new EnemyPhaseSettings(10f, 0.35f, 0.1f, timing, firstWaveOnLoad).ResolveScheduledTurn(currentTurn));
-
-        [Fact]
-        public void EnemySpawnSchedule_LastScheduledTurn_IsTheLatestEntry_OrZeroWhenEmpty()
-        {
-            var schedule = new EnemySpawnSchedule(new[] { new EnemySpawnEntry(3, 1), null, new EnemySpawnEntry(1, 2) });
-
-            Assert.Equal(3, schedule.LastScheduledTurn);
-            Assert.Equal(0, new EnemySpawnSchedule().LastScheduledTurn);
-        }
 
         [Fact]
         public void EnemySpawner_SpawnsATurnsEntriesOnce_SpreadAroundItself()

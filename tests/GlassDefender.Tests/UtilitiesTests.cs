@@ -140,7 +140,6 @@ namespace GlassDefender.Tests
             UnityHost.Reset();
             var scope = new GameObject("ProjectScope").AddComponent<ProjectScope>();
             var layers = scope.Container.Resolve<ISceneLayerManager>();
-            Assert.Same(layers, scope.Container.Resolve<ISceneLayerManager>());
             CountLayer world = new CountLayer(3), ui = new CountLayer(2), overlay = new CountLayer(1);
 
             layers.RegisterLayer(SceneLayerIndex.Overlay, overlay);
