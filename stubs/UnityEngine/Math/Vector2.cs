@@ -36,11 +36,11 @@ namespace UnityEngine
             }
         }
 
-        // A vector shorter than a millionth has no direction: it becomes zero.
+        // A vector no longer than the equality tolerance (1e-5) has no direction: it becomes zero.
         public void Normalize()
         {
             float length = magnitude;
-            this = length < 1e-6f ? zero : this * (1f / length);
+            this = length <= 1e-5f ? zero : this * (1f / length);
         }
 
         public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
