@@ -162,6 +162,17 @@ namespace GlassDefender.Tests
             Assert.Equal(new[] { (12, 18), (12, 18), (10, 12) }, meshes);
         }
 
+        [Fact]
+        public void WithReducedMotion_APlacedCardIsStillConsumed()
+        {
+            UnityHost.Reset();
+            CoreScene scene = CoreScene.Load();
+            CoreScene.Set(scene.Placement, "_reducedMotion", true);
+
+            Assert.Contains("placed Mirror on (2,2)", new CommandShell(scene).Execute("place 0 2 2"));
+            Assert.False(scene.Cards[0].gameObject.activeSelf);
+        }
+
         private static PlacedOpticalVisual[] Visuals() =>
             Object.FindObjectsByType<PlacedOpticalVisual>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID);
 

@@ -114,7 +114,10 @@ namespace RalriLio.Battlefield.Placement
             if (_placementController != null)
             {
                 _placementController.InteractionStateChanged -= HandleInteractionStateChanged;
-                _placementController.CancelPlacementPreview();
+                if (_state == CardState.Dragging)
+                {
+                    _placementController.CancelPlacementPreview();
+                }
             }
 
             FinishInventoryDrag();
@@ -425,8 +428,14 @@ namespace RalriLio.Battlefield.Placement
             }
             else if (_state == CardState.Returning || _state == CardState.Placed)
             {
+                var consumeCard = _state == CardState.Placed && _placementController.ConsumeCardOnSuccessfulPlacement;
                 RestoreVisualHome();
                 _state = CardState.Idle;
+                if (consumeCard)
+                {
+                    gameObject.SetActive(false);
+                    return;
+                }
             }
 
             var targetScale = _state switch
