@@ -94,6 +94,24 @@ namespace GlassDefender.Tests
             Assert.Equal(expected, scene.Player.transform.eulerAngles.z, 2);
         }
 
+        // On a collider child with its own pivot (the visual root), the drag and the release snap turn the pivot.
+        [Fact]
+        public void DragTurnsTheRotationPivotWhenOneIsSet()
+        {
+            (CoreScene _, CommandShell shell) = Start();
+            shell.Execute("place 0 6 2");
+            Mirror mirror = UnityEngine.Object.FindFirstObjectByType<Mirror>();
+            Transform root = Visuals()[0].transform;
+            CoreScene.Set(mirror, "rotationPivot", root);
+            CoreScene.Set(mirror, "rotationSnapDegrees", 15f);
+            CoreScene.Set(mirror, "snapOnRelease", true);
+
+            shell.Execute("rotate 6 2 40");
+
+            Assert.Equal(45f, root.localEulerAngles.z, 2);
+            Assert.Equal(0f, mirror.transform.localEulerAngles.z, 2);
+        }
+
         [Theory]
         [InlineData(BattlePhase.Laser)]
         public void AfterEndTurnNoDragTurnsAnythingUntilTheNextPreparation(BattlePhase phase)

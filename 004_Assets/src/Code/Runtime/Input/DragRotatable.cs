@@ -90,7 +90,7 @@ namespace Client.Gameplay.Input
                 return;
             }
 
-            transform.Rotate(0f, 0f, angleDelta, Space.Self);
+            RotationPivot.Rotate(0f, 0f, angleDelta, Space.Self);
             rotatedDuringDrag = true;
             ResolvePreparationVisual()?.PlayRotationFeedback(angleDelta);
         }
@@ -103,9 +103,9 @@ namespace Client.Gameplay.Input
             var wasDragging = IsDragging;
             if (IsDragging && rotatedDuringDrag && snapOnRelease && rotationSnapDegrees > Mathf.Epsilon)
             {
-                var eulerAngles = transform.localEulerAngles;
+                var eulerAngles = RotationPivot.localEulerAngles;
                 eulerAngles.z = Mathf.Round(eulerAngles.z / rotationSnapDegrees) * rotationSnapDegrees;
-                transform.localEulerAngles = eulerAngles;
+                RotationPivot.localEulerAngles = eulerAngles;
             }
 
             IsDragging = false;

@@ -313,7 +313,7 @@ namespace Client.Gameplay.LaserSystem
 
                 if (prism != null)
                 {
-                    if (beam.InteractionCount >= maximumInteractionsPerBeam || beamPaths.Count + pendingBeams.Count + 2 > maximumBeamPaths)
+                    if (beam.InteractionCount >= maximumInteractionsPerBeam || beamPaths.Count + pendingBeams.Count + 3 > maximumBeamPaths)
                     {
                         AddCompletedPath(beam.Points);
                         return;
