@@ -63,6 +63,13 @@ namespace GlassDefender.Tests
             UnityHost.RunSeconds(1f);
             Assert.Equal(-1.75f, grid.transform.localPosition.y, 2);
             Assert.Equal(0f, scroll.GetScrollProgress(), 2);
+
+            // A finger's drag scrolls only when it starts over the area (which now sits 1.75 lower).
+            UnityHost.SetTouch(true);
+            TouchDrag(new Vector2(10f, 10f), new Vector2(10f, 200f));
+            Assert.Equal(-1.75f, grid.transform.localPosition.y, 2);
+            TouchDrag(new Vector2(400f, 200f), new Vector2(400f, 390f));
+            Assert.Equal(1.75f, grid.transform.localPosition.y, 2);
         }
 
         [Fact]
@@ -91,6 +98,7 @@ namespace GlassDefender.Tests
             Assert.False(hidden.enabled);
             converter.Dispose();
             Assert.True(converter.IsDisposed);
+            Assert.Null(source.transform.parent);
         }
 
         [Fact]
@@ -187,6 +195,17 @@ namespace GlassDefender.Tests
             }
 
             return (grid, layout);
+        }
+
+        private static void TouchDrag(Vector2 from, Vector2 to)
+        {
+            UnityHost.PointerMove(from);
+            UnityHost.PointerDown();
+            UnityHost.RunFrame();
+            UnityHost.PointerMove(to);
+            UnityHost.RunFrame();
+            UnityHost.PointerUp();
+            UnityHost.RunSeconds(1f);
         }
 
         private static void MainCamera()

@@ -196,6 +196,9 @@ namespace UnityEngine
 
         public static void PointerUp() => Pointer.current.press.Set(false);
 
+        // The pointer is a finger: the legacy Input reports it as touch 0 while pressed.
+        public static void SetTouch(bool isTouch) => Pointer.IsTouch = isTouch;
+
         public static void KeyDown(Key key) => Keyboard.current.Control(key).Set(true);
 
         public static void KeyUp(Key key) => Keyboard.current.Control(key).Set(false);

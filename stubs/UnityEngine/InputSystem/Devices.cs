@@ -29,7 +29,7 @@ namespace UnityEngine.InputSystem
             };
         }
 
-        // The pointer is a finger: no host call sets this now (no example or test plays touch).
+        // The pointer is a finger: set by the host (UnityHost.SetTouch).
         internal static bool IsTouch;
 
         public static Pointer current { get; } = new Pointer();

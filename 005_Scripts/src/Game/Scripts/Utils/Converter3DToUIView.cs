@@ -163,6 +163,13 @@ namespace RalriLio.Scenes.Core
                 _spriteTarget = null;
             }
 
+            RestoreRendererVisibilityAfterUse();
+            if (_objectToRender != null)
+            {
+                _objectToRender.transform.SetParent(null, false);
+                _objectToRender = null;
+            }
+
             CameraPool.Release(_cameraHost);
         }
 

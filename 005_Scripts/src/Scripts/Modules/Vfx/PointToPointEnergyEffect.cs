@@ -294,8 +294,8 @@ namespace RalriLio.PokerDice.VFX
             System.Func<Vector3> startProvider,
             System.Func<Vector3> endProvider)
         {
-            EnsureInitialized();
             StopEffect();
+            EnsureInitialized();
             _routine = StartCoroutine(PlayRoutine(startProvider, endProvider));
         }
 
@@ -340,7 +340,11 @@ namespace RalriLio.PokerDice.VFX
 
             _beam.enabled = false;
             _headLight.enabled = false;
-            _routine = null;
+            if (!_destroyWhenFinished)
+            {
+                _routine = null;
+            }
+
             IsPlaying = false;
 
             Finished?.Invoke();

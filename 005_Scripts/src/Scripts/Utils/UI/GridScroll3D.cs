@@ -98,7 +98,7 @@ namespace Client.Scripts.Util.UI
         
         private void UpdateMouseOver()
         {
-            if (!requireMouseOver || !enableMouseWheel)
+            if (!requireMouseOver || (!enableMouseWheel && !enableTouchInput))
             {
                 isMouseOver = true;
                 return;
@@ -143,6 +143,7 @@ namespace Client.Scripts.Util.UI
             switch (touch.phase)
             {
                 case TouchPhase.Began:
+                    if (requireMouseOver && !isMouseOver) break;
                     OnBeginDrag(null);
                     break;
                     
