@@ -1,4 +1,4 @@
-// Tests of the shared components of 005_Scripts and SceneLayer.cs, driven as Unity and the event system would.
+// Tests of the shared utility components and SceneLayer.cs, driven as Unity and the event system would.
 using System;
 using System.Globalization;
 using System.Linq;
