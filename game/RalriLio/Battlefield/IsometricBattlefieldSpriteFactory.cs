@@ -144,14 +144,14 @@ namespace RalriLio.Battlefield
                         textureOrigin.x + ((column + 0.5f) * texelSize),
                         localY);
                     Vector2 gridPoint = LocalToGrid(layout, localPoint, inverseCellWidth, inverseCellHeight);
-                    Vector2 boundaryPoint = LocalToGrid(
+                    Vector2 backdropPoint = LocalToGrid(
                         layout,
                         localPoint - backdropOffset,
                         inverseCellWidth,
                         inverseCellHeight);
-                    float boundaryCoverage = GetBoardCoverage(
+                    float backdropCoverage = GetBoardCoverage(
                         layout,
-                        boundaryPoint,
+                        backdropPoint,
                         gridGradientLength,
                         pixelsPerUnit);
                     float surfaceCoverage = GetBoardCoverage(
@@ -161,7 +161,7 @@ namespace RalriLio.Battlefield
                         pixelsPerUnit);
 
                     Color pixel = Color.clear;
-                    pixel = Composite(pixel, backdropColor, boundaryCoverage);
+                    pixel = Composite(pixel, backdropColor, backdropCoverage);
                     pixel = Composite(pixel, surfaceColor, surfaceCoverage);
 
                     if (showGrid)
@@ -262,14 +262,14 @@ namespace RalriLio.Battlefield
             float gridGradientLength,
             float pixelsPerUnit)
         {
-            float centerDistance = Mathf.Min(
+            float columnDistance = Mathf.Min(
                 gridPosition.x + 0.5f,
                 (layout.Columns - 0.5f) - gridPosition.x);
-            float heightDistance = Mathf.Min(
+            float rowDistance = Mathf.Min(
                 gridPosition.y + 0.5f,
                 (layout.Rows - 0.5f) - gridPosition.y);
             return GetFillCoverage(
-                Mathf.Min(centerDistance, heightDistance) / gridGradientLength,
+                Mathf.Min(columnDistance, rowDistance) / gridGradientLength,
                 pixelsPerUnit);
         }
 
@@ -281,33 +281,33 @@ namespace RalriLio.Battlefield
             float thickness,
             float pixelsPerUnit)
         {
-            float nearestDiagonalBoundary = Mathf.Min(
+            float nearestColumnBoundary = Mathf.Min(
                 Mathf.Abs(gridPosition.x + 0.5f),
                 Mathf.Abs(gridPosition.x - (layout.Columns - 0.5f)));
-            float nearestHeightBoundary = Mathf.Min(
+            float nearestRowBoundary = Mathf.Min(
                 Mathf.Abs(gridPosition.y + 0.5f),
                 Mathf.Abs(gridPosition.y - (layout.Rows - 0.5f)));
 
-            float heightBoundaryDistance = nearestDiagonalBoundary / gridGradientLength;
-            float diagonalBoundaryDistance = nearestHeightBoundary / gridGradientLength;
+            float columnBoundaryDistance = nearestColumnBoundary / gridGradientLength;
+            float rowBoundaryDistance = nearestRowBoundary / gridGradientLength;
 
             // Only a boundary with containment on the opposite screen axis is the real edge.
-            float heightEdgePresence = GetFillCoverage(
+            float columnEdgePresence = GetFillCoverage(
                 Mathf.Min(gridPosition.y + 0.5f, layout.Rows - 0.5f - gridPosition.y) * gridStepLength,
                 pixelsPerUnit);
-            float diagonalEdgePresence = GetFillCoverage(
+            float rowEdgePresence = GetFillCoverage(
                 Mathf.Min(gridPosition.x + 0.5f, layout.Columns - 0.5f - gridPosition.x) * gridStepLength,
                 pixelsPerUnit);
 
-            float heightEdgeCoverage = GetLineCoverage(
-                                            heightBoundaryDistance,
+            float columnEdgeCoverage = GetLineCoverage(
+                                            columnBoundaryDistance,
                                             thickness,
-                                            pixelsPerUnit) * heightEdgePresence;
-            float diagonalEdgeCoverage = GetLineCoverage(
-                                              diagonalBoundaryDistance,
+                                            pixelsPerUnit) * columnEdgePresence;
+            float rowEdgeCoverage = GetLineCoverage(
+                                              rowBoundaryDistance,
                                               thickness,
-                                              pixelsPerUnit) * diagonalEdgePresence;
-            return Mathf.Max(heightEdgeCoverage, diagonalEdgeCoverage);
+                                              pixelsPerUnit) * rowEdgePresence;
+            return Mathf.Max(columnEdgeCoverage, rowEdgeCoverage);
         }
 
         private static float DistanceToNearestHalfInteger(float value)

@@ -50,23 +50,23 @@ namespace RalriLio.Battlefield
 
         public Vector3 GridPointToLocal(Vector2 gridPoint)
         {
-            float globalColumn = gridPoint.x - ((Columns - 1) * 0.5f);
-            float globalRow = gridPoint.y - ((Rows - 1) * 0.5f);
+            float centeredColumn = gridPoint.x - ((Columns - 1) * 0.5f);
+            float centeredRow = gridPoint.y - ((Rows - 1) * 0.5f);
             return new Vector3(
-                (globalColumn - globalRow) * CellSize.x * 0.5f,
-                (globalColumn + globalRow) * CellSize.y * 0.5f,
+                (centeredColumn - centeredRow) * CellSize.x * 0.5f,
+                (centeredColumn + centeredRow) * CellSize.y * 0.5f,
                 0f);
         }
 
         public bool TryLocalToCell(Vector3 localPosition, out Vector2Int cell)
         {
-            float globalColumn =
+            float column =
                 (localPosition.x / CellSize.x) + (localPosition.y / CellSize.y) + ((Columns - 1) * 0.5f);
-            float globalRow =
+            float row =
                 -(localPosition.x / CellSize.x) + (localPosition.y / CellSize.y) + ((Rows - 1) * 0.5f);
             cell = new Vector2Int(
-                Mathf.FloorToInt(globalColumn + 0.5f),
-                Mathf.FloorToInt(globalRow + 0.5f));
+                Mathf.FloorToInt(column + 0.5f),
+                Mathf.FloorToInt(row + 0.5f));
             return Contains(cell);
         }
     }

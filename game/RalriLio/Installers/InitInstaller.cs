@@ -7,9 +7,9 @@ namespace RalriLio.Installers
 {
     public class InitInstaller : IContainerInstaller
     {
-        public void InstallBindings(IContainerBuilder container)
+        public void InstallBindings(IContainerBuilder builder)
         {
-            container.Register<ISceneLayerManager, SceneLayerManager>(Lifetime.Singleton);
+            builder.Register<ISceneLayerManager, SceneLayerManager>(Lifetime.Singleton);
         }
     }
 }

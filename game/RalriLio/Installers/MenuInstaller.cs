@@ -5,7 +5,7 @@ namespace RalriLio.Installers
 {
     internal class MenuInstaller : IContainerInstaller
     {
-        public void InstallBindings(IContainerBuilder container)
+        public void InstallBindings(IContainerBuilder builder)
         {
         }
     }

@@ -106,8 +106,8 @@ namespace Client.Gameplay.LaserSystem
                 return;
             }
 
-            var localDirection = muzzle.TransformDirection(new Vector3(localFireDirection.x, localFireDirection.y, 0f));
-            laser.DrawPreview(muzzle.position, localDirection, transform.root);
+            var worldDirection = muzzle.TransformDirection(new Vector3(localFireDirection.x, localFireDirection.y, 0f));
+            laser.DrawPreview(muzzle.position, worldDirection, transform.root);
         }
 
         private void OnDisable()
@@ -126,14 +126,14 @@ namespace Client.Gameplay.LaserSystem
 
         public bool Fire()
         {
-            var localDirection = muzzle.TransformDirection(new Vector3(localFireDirection.x, localFireDirection.y, 0f));
-            return Fire((Vector2)localDirection);
+            var worldDirection = muzzle.TransformDirection(new Vector3(localFireDirection.x, localFireDirection.y, 0f));
+            return Fire(worldDirection);
         }
 
         public bool Fire(float visibleSeconds)
         {
-            var localDirection = muzzle.TransformDirection(new Vector3(localFireDirection.x, localFireDirection.y, 0f));
-            return Fire((Vector2)localDirection, visibleSeconds);
+            var worldDirection = muzzle.TransformDirection(new Vector3(localFireDirection.x, localFireDirection.y, 0f));
+            return Fire(worldDirection, visibleSeconds);
         }
 
         public bool TryCaptureShot(out CommittedShot shot)

@@ -5,7 +5,7 @@ namespace Client.Gameplay.LaserSystem
     using UnityEngine.Serialization;
 
     /// <summary>
-    /// Worker optical component that refracts, splits, and recombines a beam.
+    /// Optical component that refracts, splits, and recombines a beam.
     /// The triangular polygon collider is used as its optical footprint.
     /// </summary>
     [RequireComponent(typeof(PolygonCollider2D))]

@@ -359,8 +359,8 @@ namespace RalriLio.Game.Configuration
                     continue;
                 }
 
-                IReadOnlyList<InventoryEntry> grantedBlocks = reward.InventoryEntries;
-                if (grantedBlocks.Count == 0)
+                IReadOnlyList<InventoryEntry> grantedEntries = reward.InventoryEntries;
+                if (grantedEntries.Count == 0)
                 {
                     AddError(issues, ConfigurationIssueCode.InvalidValue, path, "Level-up reward must grant at least one inventory item.");
                     continue;
@@ -369,30 +369,30 @@ namespace RalriLio.Game.Configuration
                 HashSet<Battlefield.Placement.OpticalPlacementDefinition> rewardElements =
                     new HashSet<Battlefield.Placement.OpticalPlacementDefinition>();
 
-                int grantCount = grantedBlocks.Count;
+                int grantCount = grantedEntries.Count;
                 for (int grantIndex = 0; grantIndex < grantCount; grantIndex++)
                 {
-                    InventoryEntry grantedBlock = grantedBlocks[grantIndex];
+                    InventoryEntry grantedEntry = grantedEntries[grantIndex];
                     string grantPath = $"{path}.InventoryEntries[{grantIndex}]";
-                    if (grantedBlock == null || grantedBlock.Element == null)
+                    if (grantedEntry == null || grantedEntry.Element == null)
                     {
                         AddError(issues, ConfigurationIssueCode.MissingReference, grantPath, "Reward optical element is missing.");
                         continue;
                     }
 
-                    if (!grantedBlock.HasValidAmount)
+                    if (!grantedEntry.HasValidAmount)
                     {
                         AddError(issues, ConfigurationIssueCode.InvalidValue, grantPath, "Reward amount must be greater than zero.");
                     }
 
-                    if (!rewardElements.Add(grantedBlock.Element))
+                    if (!rewardElements.Add(grantedEntry.Element))
                     {
-                        AddError(issues, ConfigurationIssueCode.DuplicateId, grantPath, $"Optical element '{grantedBlock.Element.Id}' appears more than once in reward.");
+                        AddError(issues, ConfigurationIssueCode.DuplicateId, grantPath, $"Optical element '{grantedEntry.Element.Id}' appears more than once in reward.");
                     }
 
-                    if (!ContainsReference(opticalCatalog, grantedBlock.Element))
+                    if (!ContainsReference(opticalCatalog, grantedEntry.Element))
                     {
-                        AddError(issues, ConfigurationIssueCode.MissingCatalogEntry, grantPath, $"Reward optical element '{grantedBlock.Element.Id}' is absent from catalog.");
+                        AddError(issues, ConfigurationIssueCode.MissingCatalogEntry, grantPath, $"Reward optical element '{grantedEntry.Element.Id}' is absent from catalog.");
                     }
                 }
             }

@@ -119,7 +119,7 @@ namespace RalriLio.Scenes.Core
             return conv;
         }
 
-        public T GetRendeRalriLiomponent<T>() where T : Component
+        public T GetRenderComponent<T>() where T : Component
         {
             if (_objectToRender == null)
             {
