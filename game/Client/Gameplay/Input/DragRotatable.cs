@@ -209,7 +209,7 @@ namespace Client.Gameplay.Input
         [SerializeField] private InputActionReference dragAction;
         [SerializeField] private Camera inputCamera;
         [Header("Selection")]
-        [SerializeField] private LayerMask interactionMask = ~(1 << 2);
+        [SerializeField] private LayerMask interactionMask = Physics2D.DefaultRaycastLayers;
         [SerializeField, Min(0f)] private float selectionAssistRadius = 0.2f;
         private readonly List<RaycastResult> uiRaycastResults = new List<RaycastResult>();
         private DragRotatable activeTarget;

@@ -26,7 +26,7 @@ namespace Client.Gameplay.LaserSystem
 
         [Header("Raycast")]
         [SerializeField]
-        private LayerMask collisionMask = ~(1 << 2);
+        private LayerMask collisionMask = Physics2D.DefaultRaycastLayers;
         [SerializeField]
         [Min(0.01f)]
         private float maximumDistance = 50f;

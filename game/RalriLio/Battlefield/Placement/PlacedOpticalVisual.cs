@@ -250,8 +250,7 @@ namespace RalriLio.Battlefield.Placement
             transform.position = _targetPosition;
             ResetLegacyMotion();
 
-            float dt = Time.unscaledDeltaTime;
-            _feedbackFlash = Mathf.MoveTowards(_feedbackFlash, 0.0f, dt * 3.4f);
+            _feedbackFlash = Mathf.MoveTowards(_feedbackFlash, 0.0f, Time.unscaledDeltaTime * 3.4f);
             ApplyBodyTint(false);
         }
 

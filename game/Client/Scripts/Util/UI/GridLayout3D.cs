@@ -70,7 +70,7 @@ namespace Client.Scripts.Util.UI
         {
             if (childObjects.Count == 0 || columns <= 0) return;
             
-            int rows = Mathf.CeilToInt((float)childObjects.Count / (float)columns);
+            int rows = Mathf.CeilToInt((float)childObjects.Count / columns);
             
             for (int i = 0; i < childObjects.Count; i++)
             {
